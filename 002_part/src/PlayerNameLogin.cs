@@ -1,0 +1,28 @@
+using UnityEngine;
+using System;
+
+[System.Serializable]
+public class PlayerNameLogin : MonoBehaviour
+{
+    public string playerName;
+
+    /// <summary>
+    /// The name starts as an empty string rather than null.
+    /// </summary>
+    public PlayerNameLogin()
+    {
+        playerName = System.String.Empty;
+    }
+
+    public virtual void Start()
+    {
+    }
+
+    public virtual void Update()
+    {
+    }
+
+    public virtual void Main()
+    {
+    }
+}
