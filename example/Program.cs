@@ -13,6 +13,7 @@ public static class Program
     public static void Main()
     {
         HelicopterDemo();
+        DecimatorDemo();
     }
 
     public static void Play(float seconds)
@@ -74,6 +75,111 @@ public static class Program
             Console.WriteLine("  enabled: " + string.Join(", ", new Behaviour[] { chopper.GetComponent<ChopperController>(), chopper.GetComponent<CameraSwitcerForDemoScene1>(),
                 chopper.GetComponent<ChopperJoystick>(), health }.Select(b => $"{b.GetType().Name} {b.enabled}")));
             Console.WriteLine($"  chopper at {chopper.transform.position} {chopper.transform.rotation}, kinematic {chopper.GetComponent<Rigidbody>().isKinematic}");
+        }
+    }
+
+    /// <summary>
+    /// A 9 by 9 grid of vertices, flat where x is below 3 and rolling beyond, with normals and UVs. The
+    /// quads left of x = 4 are submesh 0, the rest submesh 1. A skinned one has two bones at the origin.
+    /// </summary>
+    public static Mesh BuildMesh(string name, bool skinned = false)
+    {
+        Func<float, float, float> height = (x, y) => x < 3 ? 0 : 0.5f * MathF.Sin((x - 3) * 1.2f) * MathF.Cos(y * 0.9f);
+        var mesh = new Mesh { name = name, subMeshCount = 2 };
+        var points = Enumerable.Range(0, 81).Select(i => new Vector2(i % 9, i / 9)).ToArray();
+        mesh.vertices = points.Select(p => new Vector3(p.x, p.y, height(p.x, p.y))).ToArray();
+        mesh.normals = points.Select(p => new Vector3(height(p.x - 0.01f, p.y) - height(p.x + 0.01f, p.y),
+            height(p.x, p.y - 0.01f) - height(p.x, p.y + 0.01f), 0.02f).normalized).ToArray();
+        mesh.uv = points.Select(p => p / 8).ToArray();
+        for (var subMesh = 0; subMesh < 2; subMesh++)
+            mesh.SetTriangles(Enumerable.Range(0, 64).Where(q => q % 8 / 4 == subMesh)
+                .SelectMany(q => new[] { 0, 1, 10, 0, 10, 9 }.Select(corner => q / 8 * 9 + q % 8 + corner)).ToArray(), subMesh);
+        if (skinned)
+        {
+            mesh.boneWeights = points.Select(p => new BoneWeight { boneIndex0 = p.x < 4 ? 0 : 1, weight0 = 1 }).ToArray();
+            mesh.bindposes = new[] { Matrix4x4.identity, Matrix4x4.identity };
+        }
+        return mesh;
+    }
+
+    public static Decimator BuildDecimator(Mesh mesh)
+    {
+        var go = new GameObject(mesh.name);
+        if (mesh.boneWeights.Length > 0)
+        {
+            var skin = go.AddComponent<SkinnedMeshRenderer>();
+            skin.sharedMesh = mesh;
+            skin.bones = new[] { new GameObject("Bone0").transform, new GameObject("Bone1").transform };
+            foreach (var bone in skin.bones)
+                bone.parent = go.transform;
+            skin.rootBone = skin.bones[0];
+        }
+        else
+        {
+            go.AddComponent<MeshFilter>().sharedMesh = mesh;
+        }
+        return go.AddComponent<Decimator>();
+    }
+
+    static void Report(Decimator decimator, string run)
+    {
+        var mesh = decimator.GetCurrentMesh();
+        Console.WriteLine($"{run}: originalCount {decimator.originalCount}, faceCount {decimator.faceCount}, mesh \"{mesh.name}\", faces per submesh "
+            + string.Join(" + ", Enumerable.Range(0, mesh.subMeshCount).Select(i => mesh.GetTriangles(i).Length / 3))
+            + $", vertices {mesh.vertices.Length} ({mesh.vertices.Count(v => v.x > 3 && v.y < 4.5f)} in the rolling part's lower half)");
+    }
+
+    static void DecimatorDemo()
+    {
+        Console.WriteLine("== Mesh decimator");
+        GameObject.ClearScene();
+        var decimator = BuildDecimator(BuildMesh("Hills"));
+        Console.WriteLine($"totalFaces {decimator.totalFaces}");
+        foreach (var info in decimator.info)
+            Console.WriteLine($"  submesh {info.index}: triangles {info.triangles}, centre {info.centre}, size {info.size}");
+        Report(decimator, "Start");
+
+        decimator.error = 3;
+        decimator.DecimateError();
+        Report(decimator, "DecimateError, error 3");
+
+        decimator.totalFaces = 60;
+        foreach (var mode in new[] { DecimatorUtility.Mode.curvature, DecimatorUtility.Mode.justArea, DecimatorUtility.Mode.curvatureAndArea })
+        {
+            DecimatorUtility.mode = mode;
+            decimator.Decimate();
+            Report(decimator, $"total, totalFaces 60, DecimatorUtility.mode {mode}");
+        }
+
+        decimator.mode = Decimator.Modes.subMeshesSpecific;
+        decimator.info[0].decimate = true;
+        decimator.info[0].faces = 20;
+        decimator.info[1].decimate = true;
+        decimator.info[1].faces = 50;
+        decimator.Decimate();
+        Report(decimator, "subMeshesSpecific, 20 and 50");
+
+        decimator.mode = Decimator.Modes.subMeshesEnabled;
+        decimator.info[1].decimate = false;
+        decimator.Decimate();
+        Report(decimator, "subMeshesEnabled, submesh 0 only, totalFaces 60");
+
+        decimator.mode = Decimator.Modes.subMeshesWeighted;
+        decimator.info[1].decimate = true;
+        decimator.info[1].weight = 0.25f;
+        decimator.Decimate();
+        Report(decimator, "subMeshesWeighted, weights 1 and 0.25, totalFaces 60");
+
+        var skinnedError = BuildDecimator(BuildMesh("Skinned hills", true));
+        skinnedError.DecimateError();
+        Report(skinnedError, "Skinned, DecimateError, error 0.01");
+        foreach (var weight in new[] { 0.25f, 1f, 4f })
+        {
+            var skinned = BuildDecimator(BuildMesh("Skinned hills", true));
+            skinned.zones.Add(new DecimatorUtility.DecimatorZone { centre = new Vector3(6, 2, 0), size = new Vector3(2.5f, 2.5f, 1), weight = weight });
+            skinned.totalFaces = 60;
+            skinned.Decimate();
+            Report(skinned, $"Skinned, zone over the rolling part's lower half with weight {weight}, totalFaces 60");
         }
     }
 }

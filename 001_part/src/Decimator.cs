@@ -45,9 +45,7 @@ public class Decimator : MonoBehaviour {
 	void Awake() {
 		if (totalFaces == 0)
 		{
-			// The stored value is the index count, three per face, not a face count. A 100-face
-			// mesh gives 300.
-			totalFaces = GetMesh().triangles.Length;
+			totalFaces = GetMesh().triangles.Length / 3;
 		}
 	}
 
