@@ -14,6 +14,7 @@ public static class Program
     {
         HelicopterDemo();
         DecimatorDemo();
+        PlayerDemo();
     }
 
     public static void Play(float seconds)
@@ -181,5 +182,27 @@ public static class Program
             skinned.Decimate();
             Report(skinned, $"Skinned, zone over the rolling part's lower half with weight {weight}, totalFaces 60");
         }
+    }
+
+    /// <summary>A login with the name, then a display with three emblems, an Image and two Texts.</summary>
+    public static OnyxGetLevelAndDisplay BuildPlayerScene(string playerName)
+    {
+        GameObject.ClearScene();
+        new GameObject("Login").AddComponent<PlayerNameLogin>().playerName = playerName;
+        var display = new GameObject("Display").AddComponent<OnyxGetLevelAndDisplay>();
+        display.levelEmblem = new[] { "Bronze", "Silver", "Gold" }.Select(emblem => new Sprite { name = emblem }).ToList();
+        display.playerEmblem = new GameObject("Emblem").AddComponent<Image>();
+        display.playerLevelText = new GameObject("Level").AddComponent<Text>();
+        display.playerNameText = new GameObject("Name").AddComponent<Text>();
+        return display;
+    }
+
+    static void PlayerDemo()
+    {
+        Console.WriteLine("== Player name login and level display");
+        PlayerPrefs.SetInt("AvaLevel", 2);
+        var display = BuildPlayerScene("Ava");
+        Play(0.5f);
+        Console.WriteLine($"Login as Ava, stored AvaLevel 2: name text \"{display.playerNameText.text}\", level text \"{display.playerLevelText.text}\", emblem {display.playerEmblem.sprite.name}");
     }
 }

@@ -16,6 +16,7 @@ public class PlayerNameLogin : MonoBehaviour
 
     public virtual void Start()
     {
+        PlayerPrefs.SetString("Player Name", playerName);
     }
 
     public virtual void Update()
