@@ -57,7 +57,7 @@ namespace UnityEngine
         public float x, y, z, w;
 
         Quaternion(N.Quaternion q) { x = q.X; y = q.Y; z = q.Z; w = q.W; }
-        N.Quaternion n => new N.Quaternion(x, y, z, w);
+        internal N.Quaternion n => new N.Quaternion(x, y, z, w);
 
         public static Quaternion identity => new Quaternion(N.Quaternion.Identity);
 
@@ -86,7 +86,7 @@ namespace UnityEngine
         public static Matrix4x4 identity => new Matrix4x4(N.Matrix4x4.Identity);
 
         internal static Matrix4x4 TRS(Vector3 position, Quaternion rotation) =>
-            new Matrix4x4(N.Matrix4x4.CreateFromQuaternion(new N.Quaternion(rotation.x, rotation.y, rotation.z, rotation.w)) * N.Matrix4x4.CreateTranslation(position));
+            new Matrix4x4(N.Matrix4x4.CreateFromQuaternion(rotation.n) * N.Matrix4x4.CreateTranslation(position));
 
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b) => new Matrix4x4(b.m * a.m);
 
