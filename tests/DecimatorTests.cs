@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -92,9 +93,9 @@ public class DecimatorTests
     [Fact]
     public void AZoneWeightMakesCollapsesInsideItDearerOrCheaper()
     {
-        int KeptInZone(float weight)
+        int KeptInZone(float weight, bool skinned = true)
         {
-            var decimator = Program.BuildDecimator(Program.BuildMesh("Skinned hills", true));
+            var decimator = Program.BuildDecimator(Program.BuildMesh("Skinned hills", skinned));
             decimator.zones.Add(new DecimatorUtility.DecimatorZone { centre = new Vector3(6, 2, 0), size = new Vector3(2.5f, 2.5f, 1), weight = weight });
             decimator.totalFaces = 60;
             decimator.Decimate();
@@ -103,6 +104,31 @@ public class DecimatorTests
         var plain = KeptInZone(1f);
         Assert.True(KeptInZone(4f) > plain);
         Assert.True(KeptInZone(0.25f) < plain);
+        // A static mesh has no bones: its zones hold its own vertex positions.
+        Assert.True(KeptInZone(4f, false) > KeptInZone(1f, false));
+
+        // By error, zone centres are taken from the given root bone's root.
+        var root = new GameObject("Root").transform;
+        root.position = new Vector3(100, 0, 0);
+        var zones = new[] { new DecimatorUtility.DecimatorZone { centre = new Vector3(-94, 2, 0), size = new Vector3(2.5f, 2.5f, 1), weight = 0f } };
+        int KeptByError(DecimatorUtility.DecimatorZone[] useZones) =>
+            DecimatorUtility.Decimate(0.01f, Program.BuildMesh("Hills"), useZones, null, root).vertices.Count(v => v.x > 3 && v.y < 4.5f);
+        Assert.True(KeptByError(zones) < KeptByError(null));
+    }
+
+    [Fact]
+    public void AVertexWithMoreThanAHundredNeighboursCollapses()
+    {
+        // A flat disc: a centre, an inner ring and an outer ring of 120 vertices each.
+        var mesh = new Mesh { name = "Disc", subMeshCount = 1 };
+        mesh.vertices = new[] { Vector3.zero }.Concat(Enumerable.Range(0, 240).Select(i =>
+            new Vector3(MathF.Cos(i * MathF.PI / 60), MathF.Sin(i * MathF.PI / 60), 0) * (1 + i / 120))).ToArray();
+        mesh.SetTriangles(Enumerable.Range(0, 120).SelectMany(i => new[] { 0, 1 + i, 1 + (i + 1) % 120,
+            1 + i, 121 + i, 1 + (i + 1) % 120, 1 + (i + 1) % 120, 121 + i, 121 + (i + 1) % 120 }).ToArray(), 0);
+        var decimator = Program.BuildDecimator(mesh);
+        decimator.totalFaces = 300;
+        decimator.Decimate();
+        Assert.Equal(300, decimator.faceCount);
     }
 
     [Fact]

@@ -534,13 +534,14 @@ public static class DecimatorUtility {
   /// <param name="mesh">The mesh to decimate.</param>
   /// <param name="useZones">The set of zones to be used to bias the process.</param>
   /// <param name="useBones">The set of bones to be used to determine the location of weighted vertices.</param>
+  /// <param name="useRootBone">The root bone to be used to translate skinned vertex positions into world points.</param>
   /// <returns>The new mesh with the decimated triangles.</returns>
   public static Mesh DecimateByError(float maxError, Mesh mesh, DecimatorZone[] useZones = null,
-    Transform[] useBones = null) {
+    Transform[] useBones = null, Transform useRootBone = null) {
     weighted.Clear();
 
     bones = useBones;
-    rootBone = null;
+    rootBone = useRootBone;
     zones = useZones;
 
     SetupBones(mesh);
@@ -564,15 +565,15 @@ public static class DecimatorUtility {
   /// <returns>The new mesh with the decimated triangles.</returns>
   public static Mesh Decimate(float maxError, Mesh mesh, DecimatorZone[] useZones = null, Transform[] useBones = null,
     Transform useRootBone = null) {
-    return DecimateByError(maxError, mesh, useZones, useBones);
+    return DecimateByError(maxError, mesh, useZones, useBones, useRootBone);
   }
 
   /// <summary>
-  /// Skipped without bones. GetWeight then needs no zones, because it indexes boneMatrices whenever
-  /// zones are set.
+  /// Without bones there are no bone matrices, and GetWeight uses the mesh-space positions.
   /// </summary>
   private static void SetupBones(Mesh mesh) {
     if (bones == null || bones.Length == 0) {
+      boneMatrices = null;
       return;
     }
 
@@ -742,6 +743,9 @@ public static class DecimatorUtility {
 
     v.n = (v.n + u.n).normalized;
 
+    if (nn > tmpNeighbours.Length) {
+      tmpNeighbours = new Vertex[nn];
+    }
     u.neighbours.CopyTo(tmpNeighbours);
 
     var nf = 0;
@@ -784,16 +788,19 @@ public static class DecimatorUtility {
     }
 
     // Skinned position from the first two bone influences only. For example, weights 0.7 and 0.3
-    // blend the two bone-space points 70/30.
-    var boneMatrix0 = boneMatrices[vertex.bw.boneIndex0];
-    var boneMatrix1 = boneMatrices[vertex.bw.boneIndex1];
+    // blend the two bone-space points 70/30. Without bones both matrices are the identity and the
+    // vertex keeps its own position.
+    var boneMatrix0 = boneMatrices == null ? Matrix4x4.identity : boneMatrices[vertex.bw.boneIndex0];
+    var boneMatrix1 = boneMatrices == null ? Matrix4x4.identity : boneMatrices[vertex.bw.boneIndex1];
 
     var vert = vertex.v;
 
     var pos0 = boneMatrix0.MultiplyPoint3x4(vert);
     var pos1 = boneMatrix1.MultiplyPoint3x4(vert);
 
-    pos0 = pos0 * vertex.bw.weight0 + pos1 * vertex.bw.weight1;
+    if (boneMatrices != null) {
+      pos0 = pos0 * vertex.bw.weight0 + pos1 * vertex.bw.weight1;
+    }
 
     var weight = 1f;
 
