@@ -124,7 +124,7 @@ public class ChopperHealthForDemoScene : MonoBehaviour {
             //turn chopper back on
             GetComponent<Rigidbody>().isKinematic = false;
 
-            restartingNow = true;
+            restartingNow = false;
             Fire1.SetActive(true);
         }
     }
