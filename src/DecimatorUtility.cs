@@ -173,13 +173,13 @@ public static class DecimatorUtility {
           // curvature 0.25 over area 2 with no UV error gives 1 * 0.5 * 2 = 1.
           switch (mode) {
             case Mode.curvature:
-              ucost = (1f + uvErr) * 1f * curvature;
+              ucost = (1f + uvErr) * curvature;
               break;
             case Mode.curvatureAndArea:
-              ucost = (1f + uvErr) * 1f * (curvature * 2f) * area;
+              ucost = (1f + uvErr) * (curvature * 2f) * area;
               break;
             case Mode.justArea:
-              ucost = uvErr + 1f * area;
+              ucost = uvErr + area;
               break;
           }
           // The zone weight is taken at the neighbour's position. A zone weight below 1 makes
@@ -309,14 +309,14 @@ public static class DecimatorUtility {
   private static void SpecifyPreserved() {
     foreach (var v in allVertices) {
       foreach (var n in v.neighbours) {
-        var if2 = 0;
+        var sharedFaces = 0;
         foreach (var f in v.faces) {
           if (f.HasVertex(n)) {
-            if2++;
+            sharedFaces++;
           }
         }
 
-        if (if2 < 2) {
+        if (sharedFaces < 2) {
           v.preserve = true;
           n.preserve = true;
         }
@@ -700,15 +700,15 @@ public static class DecimatorUtility {
         while (curr > target) {
           var last = faces.Count;
 
-          var first = GetLowestCost(i);
+          var cheapest = GetLowestCost(i);
 
-          if (first == null || first.removalCost > 10000f) {
+          if (cheapest == null || cheapest.removalCost > 10000f) {
             break;
           }
 
-          var other = first.removalCandidate;
+          var other = cheapest.removalCandidate;
 
-          Collapse(faces, first, other);
+          Collapse(faces, cheapest, other);
           // A collapse usually removes two faces, the pair on the collapsed edge.
           curr -= last - faces.Count;
         }
@@ -825,69 +825,69 @@ public static class DecimatorUtility {
   /// are searched.
   /// </summary>
   private static Vertex GetLowestCost(int subMesh = -1) {
-    float curr = float.PositiveInfinity;
-    Vertex first = null;
+    float lowestCost = float.PositiveInfinity;
+    Vertex cheapest = null;
 
     foreach (var v in vertices.Values) {
       if (subMesh == -1 || v.subMeshes.Contains(subMesh)) {
         float rc = v.removalCost;
-        if (rc < curr) {
-          curr = rc;
-          first = v;
+        if (rc < lowestCost) {
+          lowestCost = rc;
+          cheapest = v;
         }
       }
     }
 
-    if (first == null) {
+    if (cheapest == null) {
       Debug.Log("Ran out of possibilities to remove");
     }
 
-    return first;
+    return cheapest;
   }
 
   private static Vertex GetLowestCost(bool[] lookup) {
-    float curr = float.PositiveInfinity;
-    Vertex first = null;
+    float lowestCost = float.PositiveInfinity;
+    Vertex cheapest = null;
 
     foreach (var v in vertices.Values) {
       // A vertex qualifies if any submesh it touches is enabled.
       if (v.subMeshes.Any(x => lookup[x])) {
         float rc = v.removalCost;
-        if (rc < curr) {
-          curr = rc;
-          first = v;
+        if (rc < lowestCost) {
+          lowestCost = rc;
+          cheapest = v;
         }
       }
     }
 
-    if (first == null) {
+    if (cheapest == null) {
       Debug.LogWarning("Ran out of possibilities to remove");
     }
 
-    return first;
+    return cheapest;
   }
 
   private static Vertex GetLowestCost(float[] lookup) {
-    float curr = float.PositiveInfinity;
-    Vertex first = null;
+    float lowestCost = float.PositiveInfinity;
+    Vertex cheapest = null;
 
     foreach (var v in vertices.Values) {
       if (lookup[v.useSubMesh] != 0) {
         // The per-submesh weight scales the cost. For example, weight 0.5 makes that submesh's
         // collapses look twice as cheap.
         float rc = v.removalCost * lookup[v.useSubMesh];
-        if (rc < curr) {
-          curr = rc;
-          first = v;
+        if (rc < lowestCost) {
+          lowestCost = rc;
+          cheapest = v;
         }
       }
     }
 
-    if (first == null) {
+    if (cheapest == null) {
       Debug.LogWarning("Ran out of possibilities to remove");
     }
 
-    return first;
+    return cheapest;
   }
 
   private static Vector3 CalculateNormal(params Vector3[] verts) {
@@ -986,10 +986,7 @@ public static class DecimatorUtility {
         v2.neighbours.Add(v0);
         v2.neighbours.Add(v1);
 
-        var vv0 = v0.v;
-        var vv1 = v1.v;
-        var vv2 = v2.v;
-        face.normal = CalculateNormal(vv0, vv1, vv2);
+        face.normal = CalculateNormal(v0.v, v1.v, v2.v);
 
         faces.Add(face);
       }
