@@ -1,6 +1,6 @@
 // The host's part, in place of the Unity editor and player: builds each scene's objects in code,
 // wires their fields as the scene would, plays frames, sends the physics messages, calls what the
-// inspector's buttons would call, and prints what each job produced.
+// inspector's buttons would call, and prints what each scene produced.
 using System;
 using System.Linq;
 using UnityEngine;

@@ -74,7 +74,7 @@ public class ChopperHealthForDemoScene : MonoBehaviour {
     /// </summary>
     IEnumerator RestartChopper(float timer)
     {
-        if (restartingNow == true)
+        if (restartingNow)
         {
             //wait for the explosion to be visible
             yield return new WaitForSeconds(timer);
